@@ -536,7 +536,7 @@ public class Main : MonoBehaviour {
             Vector3 newPos = new Vector3(offsetX, offsetY, 0);
             // Only the change from the last offset is applied. This lets the shake sit on top of
             // other camera movement without drifting.
-            Vector3 difPos = shakeOffset - newPos;
+            Vector3 difPos = newPos - shakeOffset;
             foreach (GameObject item in CameraHandler.SpawnedCameras)
             {
                 item.transform.position += difPos;
@@ -560,7 +560,7 @@ public class Main : MonoBehaviour {
                 perlinStep += shakeIntensity;
 
                 Vector3 newPos = new Vector3(offsetX, offsetY, 0);
-                Vector3 difPos = shakeOffset - newPos;
+                Vector3 difPos = newPos - shakeOffset;
                 foreach (GameObject item in CameraHandler.SpawnedCameras)
                 {
                     item.transform.position += difPos;
