@@ -79,7 +79,7 @@ public static class Player {
         if ((int)song.time > second)
         {
             second = (int)song.time;
-            GameObject cam = CameraHandler.SpawnedCameras.FirstOrDefault(c => c.GetComponent<Camera>().enabled);
+            GameObject cam = CameraHandler.SpawnedCameras.First(c => c.GetComponent<Camera>().enabled);
             Console.WriteLine("{0} s: camera at {1} looking {2}, {3} hashtags", second, cam.transform.position, cam.transform.forward, BoxSpawnerHelper.spawnedHashtags.Count);
         }
     }
