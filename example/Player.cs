@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Reflection.Emit;
 using NAudio.Wave;
 using UnityEngine;
@@ -43,6 +44,11 @@ public static class Player {
     {
         foreach (Type type in typeof(global::Main).Assembly.GetTypes().Concat(typeof(Engine).Assembly.GetTypes()))
         {
+            // Every static field back to its default, then the type's initializer run again.
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly))
+            {
+                field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
             if (type.TypeInitializer != null)
             {
                 // Called as a plain method: the runtime itself runs an initializer only once.
@@ -53,8 +59,6 @@ public static class Player {
                 initializer.Invoke(null, null);
             }
         }
-        // Time has no initializer to run again.
-        Time.time = 0;
         Resources.AddPrefab("CarPreFab", typeof(BoxSpawnerHelper));
         Resources.AddPrefab("TreePreFab", typeof(TreeIcon), typeof(TreeIconHelper));
         Resources.AddPrefab("nofilter");
