@@ -400,8 +400,8 @@ public class Main : MonoBehaviour {
 
 
         GameObject cam = CameraHandler.SpawnCam();
-        // These four spawns must match the four entries added by fillCameraDropsList. Speed and
-        // timer lists are indexed with the same CameraDropSpawn.
+        // These four spawns must match the four positions added by fillCameraDropsList. The speed
+        // and timer lists hold the main camera's entry first, so CameraDropSpawn indexes them too.
         cam.transform.position = CameraOnDropsPosition[0];
         cam = CameraHandler.SpawnCam();
         cam.transform.position = CameraOnDropsPosition[1];
@@ -415,7 +415,11 @@ public class Main : MonoBehaviour {
 
     void fillCameraDropsList()
     {
-        // Each position is an offset from the power icon. Index 0 moves at double speed.
+        // The main camera keeps its fly-in speed until the first bass hit switches cameras.
+        CameraOnDropsSpeed.Add(800);
+        CameraOnDropstimercount.Add(bassCameraInt);
+        // Each position is an offset from the power icon. The first drop camera moves at double
+        // speed.
         CameraOnDropsPosition.Add(new Vector3(pwrIcon.transform.position.x - 250, pwrIcon.transform.position.y + 580, pwrIcon.transform.position.z + 400));
         CameraOnDropsSpeed.Add(bassCameraOnDropsSpeed *2 );
         CameraOnDropstimercount.Add(bassCameraInt);
@@ -438,12 +442,13 @@ public class Main : MonoBehaviour {
         if (MusicHandler.isBass(isBassCameraChange) && readyForNextCam)
         {
             readyForNextCam = false;
-            // Once index 3 is reached, that camera is reused. Each bass hit sends it to a random
-            // point around the icon, and it holds for three times the usual frame count.
-            if (CameraDropSpawn == 3)
+            // Once index 4, the last drop camera, is reached, that camera is reused. Each bass hit
+            // sends it to a random point around the icon, and it holds for three times the usual
+            // frame count.
+            if (CameraDropSpawn == 4)
             {
 
-                cam = CameraHandler.SpawnedCameras[3];
+                cam = CameraHandler.SpawnedCameras[4];
                 readyForNextCam = false;
                 Vector3 cp = new Vector3(pwrIcon.transform.position.x + rnd.Next(-300, 300), pwrIcon.transform.position.y + rnd.Next(50, 300), pwrIcon.transform.position.z + rnd.Next(-450, 450));
                 CameraHandler.SpawnedCameras[CameraDropSpawn].transform.position = cp;
@@ -451,10 +456,10 @@ public class Main : MonoBehaviour {
                 // slow-part speed.
                 if (isBassCameraChange == 1f)
                 {
-                    CameraOnDropsSpeed[3] = bassCameraOnDropsSpeed;
+                    CameraOnDropsSpeed[4] = bassCameraOnDropsSpeed;
                 }
-                else { CameraOnDropsSpeed[3] = rnd.Next(200, 500); }
-                CameraOnDropstimercount[3] = bassCameraInt*3;
+                else { CameraOnDropsSpeed[4] = rnd.Next(200, 500); }
+                CameraOnDropstimercount[4] = bassCameraInt*3;
                 CameraHandler.Activate(cam);
                 
             }
@@ -588,7 +593,7 @@ public class Main : MonoBehaviour {
         // The position in degrees is converted to radians. For example, pos 90 gives pi/2 plus the
         // time phase.
         float sinuspos = (((pos * SinusPhaseSize) / 360 ) * 2 * (float)Math.PI) + sinustid;
-        while (sinuspos >= 180) { sinuspos -= 180; };
+        while (sinuspos >= 2 * (float)Math.PI) { sinuspos -= 2 * (float)Math.PI; };
         float sinusval = (float)Math.Sin(sinuspos);
 
         return new Vector3(0, sinusval * SinusPhaseIntens, pos);
@@ -611,8 +616,12 @@ public class Main : MonoBehaviour {
     }
     private void updateonSlowPart()
     {
-        // The middle object of the list is the camera's look target. An empty list throws here.
-        lookingat = BoxSpawnerHelper.spawnedHashtags[BoxSpawnerHelper.spawnedHashtags.Count / 2].transform.position;
+        // The middle object of the list is the camera's look target. With an empty list the
+        // cameras keep the target they had.
+        if (BoxSpawnerHelper.spawnedHashtags.Count > 0)
+        {
+            lookingat = BoxSpawnerHelper.spawnedHashtags[BoxSpawnerHelper.spawnedHashtags.Count / 2].transform.position;
+        }
         sinustid = Time.time;
         for (int i = 0; i < BoxSpawnerHelper.spawnedHashtags.Count; i++)
         {
@@ -666,7 +675,10 @@ public class Main : MonoBehaviour {
 
     private void updateFinale()
     {
-        lookingat = BoxSpawnerHelper.spawnedHashtags[BoxSpawnerHelper.spawnedHashtags.Count / 2].transform.position;
+        if (BoxSpawnerHelper.spawnedHashtags.Count > 0)
+        {
+            lookingat = BoxSpawnerHelper.spawnedHashtags[BoxSpawnerHelper.spawnedHashtags.Count / 2].transform.position;
+        }
         // Colliders are turned back on one second after the finale starts, once the objects have
         // begun to fall apart.
         if (Time.time-fakeit > 1f) {

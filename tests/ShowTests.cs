@@ -65,7 +65,8 @@ public class ShowTests {
     [Fact]
     public void ShowPlaysEachCueOnceAndQuitsAtTheSongsEnd()
     {
-        Load(2, 30);
+        // Silent: no hashtag to gather in the slow part and the finale.
+        Load();
         List<string> heard = new List<string>();
         foreach (string cue in new[] { "StartMusicEvent", "StartShaking", "PassingCarsEvent", "ClapEvent", "FastClapEvent", "Droppet", "Droppet_CamChange", "PostDrop", "SlowPart", "Finale" })
         {
@@ -232,20 +233,20 @@ public class ShowTests {
     }
 
     [Fact]
-    public void DropCamerasSwitchInTurnOnBassThenCameraThreeJumpsAroundTheIcon()
+    public void DropCamerasSwitchInTurnOnBassThenCameraFourJumpsAroundTheIcon()
     {
-        Load(24, 25, 26, 27);
+        Load(24, 25, 26, 27, 28);
         PlayTo(23.5f);
         Assert.Equal(5, CameraHandler.SpawnedCameras.Count);
         Assert.Equal(0, Showing());
-        for (int cam = 1; cam <= 3; cam++)
+        for (int cam = 1; cam <= 4; cam++)
         {
             PlayTo(23.5f + cam);
             Assert.Equal(cam, Showing());
         }
         RunUntil(() => MusicHandler.isBass(4f));
-        Vector3 offset = Cam(3) - Named("PwrIcon").Single().transform.position;
-        Assert.Equal(3, Showing());
+        Vector3 offset = Cam(4) - Named("PwrIcon").Single().transform.position;
+        Assert.Equal(4, Showing());
         Assert.InRange(offset.x, -350, 350);
         Assert.InRange(offset.y, 0, 350);
         Assert.InRange(offset.z, -500, 500);
@@ -266,15 +267,15 @@ public class ShowTests {
     [Fact]
     public void SlowPartGathersTheHashtagsIntoAWaveAndSlowsTheDropCameras()
     {
-        Load(2, 3, 5, 24, 25, 26, 45);
+        Load(2, 3, 5, 24, 25, 26, 27, 45);
         PlayTo(46);
-        float z = Cam(3).z;
+        float z = Cam(4).z;
         Player.Frame();
-        Assert.Equal(50 / 60f, z - Cam(3).z, 3);
+        Assert.Equal(50 / 60f, z - Cam(4).z, 3);
 
         PlayTo(56);
         List<GameObject> hashtags = BoxSpawnerHelper.spawnedHashtags;
-        Assert.Equal(6, hashtags.Count);
+        Assert.Equal(7, hashtags.Count);
         for (int i = 0; i < hashtags.Count; i++)
         {
             Vector3 at = hashtags[i].transform.position;
