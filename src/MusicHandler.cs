@@ -4,7 +4,7 @@ using UnityEngine;
 [RequireComponent(typeof(AudioSource))]
 public class MusicHandler : MonoBehaviour {
     public static System.Diagnostics.Stopwatch playTime;
-    private static AudioSource miusic;
+    private static AudioSource music;
     /// <summary>
     /// Each cue has its own one-shot flag, so it fires once. Slots 11 to 14 are unused.
     /// </summary>
@@ -14,7 +14,7 @@ public class MusicHandler : MonoBehaviour {
 
     void Awake()
     {
-        miusic = GetComponent<AudioSource>();
+        music = GetComponent<AudioSource>();
         playTime = new System.Diagnostics.Stopwatch();
         genHasTriggered(15);
     }
@@ -27,7 +27,7 @@ public class MusicHandler : MonoBehaviour {
         }
     }
     public static void Play() {
-        miusic.Play();
+        music.Play();
         playTime.Start();
         EventManager.TriggerEvent("StartMusicEvent");
     }
@@ -37,59 +37,59 @@ public class MusicHandler : MonoBehaviour {
 
         // Cues are checked against the audio clock, not the stopwatch, so they stay in step with
         // the song.
-        if (miusic.time > 1.0f && !hasTriggered[10])
+        if (music.time > 1.0f && !hasTriggered[10])
         {
             hasTriggered[10] = true;
             EventManager.TriggerEvent("StartShaking");
         }
-        if (miusic.time > 4.9 && !hasTriggered[0])
+        if (music.time > 4.9 && !hasTriggered[0])
         {
             hasTriggered[0] = true;
             EventManager.TriggerEvent("PassingCarsEvent");
         }
-        if (miusic.time > 11.0f && !hasTriggered[1])
+        if (music.time > 11.0f && !hasTriggered[1])
         {
             hasTriggered[1] = true;
             EventManager.TriggerEvent("ClapEvent");
         }
-        if (miusic.time > 16.0f && !hasTriggered[2])
+        if (music.time > 16.0f && !hasTriggered[2])
         {
             hasTriggered[2] = true;
             EventManager.TriggerEvent("FastClapEvent");
         }
-        if (miusic.time > 22.0f && !hasTriggered[3])
+        if (music.time > 22.0f && !hasTriggered[3])
         {
             hasTriggered[3] = true;
             EventManager.TriggerEvent("Droppet");
         }
-        if (miusic.time > 23.0f && !hasTriggered[4])
+        if (music.time > 23.0f && !hasTriggered[4])
         {
             hasTriggered[4] = true;
             EventManager.TriggerEvent("Droppet_CamChange");
         }
-        if (miusic.time > 43.5f && !hasTriggered[5])
+        if (music.time > 43.5f && !hasTriggered[5])
         {
             hasTriggered[5] = true;
             EventManager.TriggerEvent("PostDrop");
         }
-        if (miusic.time > 44.0f && !hasTriggered[6])
+        if (music.time > 44.0f && !hasTriggered[6])
         {
             hasTriggered[6] = true;
             EventManager.TriggerEvent("SlowPart");
         }
-        if (miusic.time > 54f && !hasTriggered[7])
+        if (music.time > 54f && !hasTriggered[7])
         {
             hasTriggered[7] = true;
             EventManager.TriggerEvent("Stretschy");
         }
-        if (miusic.time > 66.5f && !hasTriggered[8])
+        if (music.time > 66.5f && !hasTriggered[8])
         {
             hasTriggered[8] = true;
             EventManager.TriggerEvent("Finale");
         }
         // This is the second passing-wheels pass, at the same time as FastClapEvent. It uses slot
         // 9.
-        if (miusic.time > 16.0f && !hasTriggered[9])
+        if (music.time > 16.0f && !hasTriggered[9])
         {
             hasTriggered[9] = true;
             EventManager.TriggerEvent("PassingCarsEvent");
@@ -97,7 +97,7 @@ public class MusicHandler : MonoBehaviour {
 
         // This checks that the song has started, so the app quits only after playback has reached
         // 4.9 s and then stopped.
-        if (miusic.isPlaying == false && hasTriggered[0])
+        if (music.isPlaying == false && hasTriggered[0])
         {
             Application.Quit();
         }
@@ -117,7 +117,7 @@ public class MusicHandler : MonoBehaviour {
 
     void GetSpectrum()
     {
-        miusic.GetSpectrumData(samples, 0, FFTWindow.Blackman);
+        music.GetSpectrumData(samples, 0, FFTWindow.Blackman);
 
         int count = 0;
 
