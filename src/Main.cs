@@ -348,12 +348,12 @@ public class Main : MonoBehaviour {
         float z = target.z - cam.transform.position.z;
         // The offset is divided by |dz|, so z moves at exactly `speed` units per second and x and
         // y move in proportion. Example: an offset of (-50, -95, -1550) at speed 800 gives about
-        // (-25.8, -49, -800) per second. When z reaches the target, selectmax is infinite and the
+        // (-25.8, -49, -800) per second. When z reaches the target, inverseZ is infinite and the
         // x and y values become infinite or NaN.
-        float selectmax = 1 / z;
-        x = x * Mathf.Abs(selectmax) * speed;
-        y = y * Mathf.Abs(selectmax) * speed;
-        z = z * Mathf.Abs(selectmax) * speed;
+        float inverseZ = 1 / z;
+        x = x * Mathf.Abs(inverseZ) * speed;
+        y = y * Mathf.Abs(inverseZ) * speed;
+        z = z * Mathf.Abs(inverseZ) * speed;
 
         // Each axis moves only while the camera is greater than the target on it, so the camera
         // only ever moves downward toward the target.
@@ -558,8 +558,8 @@ public class Main : MonoBehaviour {
                 shaking = false;
             } else
             {
-                float timeopdated = Time.time - shakeStartTime;
-                float phase = 1 + timeopdated / shakeHoldTime;
+                float timeSinceShakeStart = Time.time - shakeStartTime;
+                float phase = 1 + timeSinceShakeStart / shakeHoldTime;
                 float offsetX = (Mathf.PerlinNoise(perlinX, perlinStep) - 0.5f) * dist * phase * 10;
                 float offsetY = (Mathf.PerlinNoise(perlinY, perlinStep) - 0.5f) * dist * phase * 10;
                 perlinStep += shakeIntensity;
@@ -666,12 +666,12 @@ public class Main : MonoBehaviour {
             r.velocity = new Vector3();
             r.useGravity = true;
             BoxCollider bc = t.GetComponent<BoxCollider>();
-            fakeit = Time.time;
+            finaleStartTime = Time.time;
         }
         // Gravity is doubled from the -90 set in Start so the line falls quickly.
         Physics.gravity = new Vector3(0, -180.0f, 0);
     }
-    float fakeit;
+    float finaleStartTime;
 
     private void updateFinale()
     {
@@ -681,7 +681,7 @@ public class Main : MonoBehaviour {
         }
         // Colliders are turned back on one second after the finale starts, once the objects have
         // begun to fall apart.
-        if (Time.time-fakeit > 1f) {
+        if (Time.time-finaleStartTime > 1f) {
             Debug.Log("ok");
             for (int i = 0; i < BoxSpawnerHelper.spawnedHashtags.Count; i++)
             {
