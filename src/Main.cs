@@ -534,8 +534,8 @@ public class Main : MonoBehaviour {
 
             shaking = true;
             shakeStartTime = Time.time;
-            float offsetX = (Mathf.PerlinNoise(perlinX, perlinStep) - 0.5f) * dist * 10;
-            float offsetY = (Mathf.PerlinNoise(perlinY, perlinStep) - 0.5f) * dist * 10;
+            float offsetX = (Mathf.PerlinNoise(perlinX, perlinStep) - 0.5f) * dist * shakeAmplitude;
+            float offsetY = (Mathf.PerlinNoise(perlinY, perlinStep) - 0.5f) * dist * shakeAmplitude;
             perlinStep += shakeIntensity;
 
             Vector3 newPos = new Vector3(offsetX, offsetY, 0);
@@ -560,8 +560,8 @@ public class Main : MonoBehaviour {
             {
                 float timeSinceShakeStart = Time.time - shakeStartTime;
                 float phase = 1 + timeSinceShakeStart / shakeHoldTime;
-                float offsetX = (Mathf.PerlinNoise(perlinX, perlinStep) - 0.5f) * dist * phase * 10;
-                float offsetY = (Mathf.PerlinNoise(perlinY, perlinStep) - 0.5f) * dist * phase * 10;
+                float offsetX = (Mathf.PerlinNoise(perlinX, perlinStep) - 0.5f) * dist * phase * shakeAmplitude;
+                float offsetY = (Mathf.PerlinNoise(perlinY, perlinStep) - 0.5f) * dist * phase * shakeAmplitude;
                 perlinStep += shakeIntensity;
 
                 Vector3 newPos = new Vector3(offsetX, offsetY, 0);
