@@ -238,12 +238,12 @@ public class Main : MonoBehaviour {
 
         hjul1 = (GameObject)Instantiate(Resources.Load("nofilter"));
         hjul1.transform.localScale = new Vector3(10, 10, 10);
-        hjul1.transform.Rotate(Vector3.up * (float)90);
+        hjul1.transform.Rotate(Vector3.up * 90);
         hjul1.name = "hjul1";
 
         hjul2 = (GameObject)Instantiate(Resources.Load("nofilter"));
         hjul2.transform.localScale = new Vector3(10, 10, 10);
-        hjul2.transform.Rotate(Vector3.up * (float)90);
+        hjul2.transform.Rotate(Vector3.up * 90);
         hjul2.name = "hjul2";
         // This cue fires twice, at 4.9 s and 16 s. The second time the key already exists, so the
         // wheels start further out at z = 750/800 and the flag is turned back on. The wheels from
@@ -302,8 +302,7 @@ public class Main : MonoBehaviour {
 
         // The orbit speed grows by 2 degrees per second every frame, so it depends on frame rate.
         // At 60 fps it goes up by about 120 degrees per second each second.
-        increaseSpin++;
-        increaseSpin++;
+        increaseSpin += 2;
         mainCam.transform.RotateAround(SpawnerBox.transform.position,Vector3.up,increaseSpin * Time.deltaTime);
     }
     void onFastClapEvent()
@@ -647,7 +646,7 @@ public class Main : MonoBehaviour {
             }
             else
             {
-                increaseDist = (4 + 19) * Time.deltaTime;
+                increaseDist = 23 * Time.deltaTime;
             }
 
             vecttomove *= increaseDist;
@@ -665,7 +664,6 @@ public class Main : MonoBehaviour {
             Rigidbody r = t.GetComponent<Rigidbody>();
             r.velocity = new Vector3();
             r.useGravity = true;
-            BoxCollider bc = t.GetComponent<BoxCollider>();
             finaleStartTime = Time.time;
         }
         // Gravity is doubled from the -90 set in Start so the line falls quickly.
