@@ -434,11 +434,11 @@ public class Main : MonoBehaviour {
     }
 
     Boolean readyForNextCam = true;
-    float isBassCameraChange = 4;
+    float cameraChangeThreshold = 4;
     void updateDropped_CamChange()
     {
         GameObject cam = CameraHandler.SpawnedCameras[CameraDropSpawn];
-        if (MusicHandler.isBass(isBassCameraChange) && readyForNextCam)
+        if (MusicHandler.isBass(cameraChangeThreshold) && readyForNextCam)
         {
             readyForNextCam = false;
             // Once index 4, the last drop camera, is reached, that camera is reused. Each bass hit
@@ -451,9 +451,9 @@ public class Main : MonoBehaviour {
                 readyForNextCam = false;
                 Vector3 cp = new Vector3(pwrIcon.transform.position.x + rnd.Next(-300, 300), pwrIcon.transform.position.y + rnd.Next(50, 300), pwrIcon.transform.position.z + rnd.Next(-450, 450));
                 CameraHandler.SpawnedCameras[CameraDropSpawn].transform.position = cp;
-                // isBassCameraChange is set to 1 only in onSlowPart, so this branch gives the
+                // cameraChangeThreshold is set to 1 only in onSlowPart, so this branch gives the
                 // slow-part speed.
-                if (isBassCameraChange == 1f)
+                if (cameraChangeThreshold == 1f)
                 {
                     CameraOnDropsSpeed[4] = bassCameraOnDropsSpeed;
                 }
@@ -592,7 +592,7 @@ public class Main : MonoBehaviour {
         // The position in degrees is converted to radians. For example, pos 90 gives pi/2 plus the
         // time phase.
         float sinuspos = (((pos * SinusPhaseSize) / 360 ) * 2 * (float)Math.PI) + sinustid;
-        while (sinuspos >= 2 * (float)Math.PI) { sinuspos -= 2 * (float)Math.PI; };
+        while (sinuspos >= 2 * (float)Math.PI) { sinuspos -= 2 * (float)Math.PI; }
         float sinusval = (float)Math.Sin(sinuspos);
 
         return new Vector3(0, sinusval * SinusPhaseIntens, pos);
@@ -609,7 +609,7 @@ public class Main : MonoBehaviour {
 
         disableCameraShake();
         bassCameraInt = 50;
-        isBassCameraChange = 1f;
+        cameraChangeThreshold = 1f;
         bassCameraOnDropsSpeed = 50;
 
     }
